@@ -17,6 +17,7 @@ namespace SocketServer
              public MainForm()
         {
             InitializeComponent();
+            CreateHandle();//监听线程启动前先创建窗口句柄，供BeginInvoke使用
 
                 Thread t = new Thread(Listen);
                 t.Start();
@@ -35,12 +36,12 @@ namespace SocketServer
             {
                 server.Bind(p);
                 server.Listen(20);//开启监听服务
-                richMsg.AppendText(string.Format("服务器已启动，等待WEB客户端连接" + Environment.NewLine));
+                AppendMsg(string.Format("服务器已启动，等待WEB客户端连接" + Environment.NewLine));
 
             }
             catch (Exception e)
             {
-                richMsg.AppendText(string.Format("服务器启动失败，错误原因:{0}" + Environment.NewLine, e.Message));
+                AppendMsg(string.Format("服务器启动失败，错误原因:{0}" + Environment.NewLine, e.Message));
             }
             AcceptUser();
 
@@ -56,19 +57,19 @@ namespace SocketServer
                     if (socketNum >= userSocket.Length)
                     {
                         connectCilent.Close();
-                        richMsg.AppendText(string.Format("在线用户已满，拒绝新用户接入，当前在线用户数：{0}" + Environment.NewLine, socketNum));
+                        AppendMsg(string.Format("在线用户已满，拒绝新用户接入，当前在线用户数：{0}" + Environment.NewLine, socketNum));
                         continue;
                     }
                     userSocket[socketNum++] = connectCilent;//新链接放入集合
                     userNum++;
-                    richMsg.AppendText(string.Format("有新的用户接入，当前在线用户数：{0}" + Environment.NewLine, userNum));
+                    AppendMsg(string.Format("有新的用户接入，当前在线用户数：{0}" + Environment.NewLine, userNum));
                     //启动线程接受这个连接的发送的消息
                     Thread t = new Thread(this.ReciveData);
                     t.Start(connectCilent);
                 }
                 catch (Exception e)
                 {
-                    richMsg.AppendText(string.Format("新用户接入失败：错误原因：{0}" + Environment.NewLine, e.Message));
+                    AppendMsg(string.Format("新用户接入失败：错误原因：{0}" + Environment.NewLine, e.Message));
                 }
             }
         }
@@ -86,14 +87,14 @@ namespace SocketServer
                     if (recevieByteLength == 0)
                         break;
                     string stringData = Encoding.UTF8.GetString(data, 0, recevieByteLength);
-                    richMsg.AppendText(string.Format("{0}" + Environment.NewLine, stringData));
+                    AppendMsg(string.Format("{0}" + Environment.NewLine, stringData));
                     //发送个所有的web客户端
                     byte[] byteData = Encoding.UTF8.GetBytes(stringData);
                     this.SendAllUser(byteData, s);
                 }
                 catch (Exception e)
                 {
-                    richMsg.AppendText(string.Format("接收用户消息失败：错误原因：{0}" + Environment.NewLine, e.Message));
+                    AppendMsg(string.Format("接收用户消息失败：错误原因：{0}" + Environment.NewLine, e.Message));
                     if (!s.Connected)
                         break;
                     continue;
@@ -114,17 +115,21 @@ namespace SocketServer
                     try
                     {
                         userSocket[j].Send(data);
-                        richMsg.AppendText(string.Format("消息转发成功!" + Environment.NewLine));
+                        AppendMsg(string.Format("消息转发成功!" + Environment.NewLine));
                     }
                     catch (Exception e2)
                     {
                         userSocket[j] = userSocket[--socketNum];//有用户断开，更换列表里的位置
                         j--;
-                        richMsg.AppendText(string.Format("用户断线，当前在线用户数：{0}，断线原因：{1}" + Environment.NewLine, socketNum, e2.Message));
+                        AppendMsg(string.Format("用户断线，当前在线用户数：{0}，断线原因：{1}" + Environment.NewLine, socketNum, e2.Message));
                     }
                 }
             }
         }
-        
+        //日志交给窗口线程写入，工作线程不等待窗口
+        private void AppendMsg(string msg)
+        {
+            BeginInvoke(new Action<string>(richMsg.AppendText), msg);
+        }
     }
 }
