@@ -100,7 +100,9 @@ namespace Socket_Ocx
                 }
                 catch (Exception)
                 {
-
+                    //连接已断开，不再接收
+                    if (!client.Connected)
+                        break;
                 }
             }
 

@@ -42,6 +42,7 @@ namespace SocketServer
             catch (Exception e)
             {
                 AppendMsg(string.Format("服务器启动失败，错误原因:{0}" + Environment.NewLine, e.Message));
+                return;//没有监听就不接受用户
             }
             AcceptUser();
 
@@ -60,9 +61,12 @@ namespace SocketServer
                         AppendMsg(string.Format("在线用户已满，拒绝新用户接入，当前在线用户数：{0}" + Environment.NewLine, socketNum));
                         continue;
                     }
-                    userSocket[socketNum++] = connectCilent;//新链接放入集合
-                    userNum++;
-                    AppendMsg(string.Format("有新的用户接入，当前在线用户数：{0}" + Environment.NewLine, userNum));
+                    lock (userSocket)//接入、转发和断线的线程轮流改动用户列表
+                    {
+                        userSocket[socketNum++] = connectCilent;//新链接放入集合
+                        userNum++;
+                        AppendMsg(string.Format("有新的用户接入，当前在线用户数：{0}" + Environment.NewLine, userNum));
+                    }
                     //启动线程接受这个连接的发送的消息
                     Thread t = new Thread(this.ReciveData);
                     t.Start(connectCilent);
@@ -100,11 +104,24 @@ namespace SocketServer
                     continue;
                 }
             }
+            //用户离开，移出列表并关闭连接
+            lock (userSocket)
+            {
+                int j = Array.IndexOf(userSocket, s, 0, socketNum);
+                if (j >= 0)
+                {
+                    userSocket[j] = userSocket[--socketNum];//更换列表里的位置
+                    userNum--;
+                    AppendMsg(string.Format("用户断线，当前在线用户数：{0}" + Environment.NewLine, socketNum));
+                }
+            }
+            s.Close();
         }
         //发送消息给所有在线的WEB用户
         private void SendAllUser(byte[] data, Socket nowClient)
         {
             //发送个所有的web客户端
+            lock (userSocket)//整个转发过程中不让其他线程改动用户列表
             if (userNum > 0)
             {
                 //不发送给自己
@@ -120,6 +137,7 @@ namespace SocketServer
                     catch (Exception e2)
                     {
                         userSocket[j] = userSocket[--socketNum];//有用户断开，更换列表里的位置
+                        userNum--;
                         j--;
                         AppendMsg(string.Format("用户断线，当前在线用户数：{0}，断线原因：{1}" + Environment.NewLine, socketNum, e2.Message));
                     }
